@@ -23,7 +23,7 @@ public class ExportBase
     {
         Process cur = Process.GetCurrentProcess();
         ProtocolUpdate.Program.ShowWindow(cur.MainWindowHandle, 1);
-        string curDir = Path.GetDirectoryName(cur.MainModule.FileName);
+        string curDir = Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
         string protocPath = curDir + "\\protoc.exe";
         bool bIsExeFile = File.Exists(protocPath);
         if (!bIsExeFile) { Console.WriteLine("error: can't find " + protocPath); return; }

@@ -47,7 +47,7 @@ namespace ProtocolUpdate
             }
             Process cur = Process.GetCurrentProcess();
             Program.ShowWindow(cur.MainWindowHandle, 1);
-            string curDir = Path.GetDirectoryName(cur.MainModule.FileName);
+            string curDir = Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
             string protocPath = curDir + "\\protoc.exe";
             bool bIsExeFile = File.Exists(protocPath);
             if (!bIsExeFile) { Console.WriteLine("error: can't find " + protocPath); return; }
@@ -100,7 +100,7 @@ namespace ProtocolUpdate
                     if (!bIsCplus) fileArg = Path.GetFileName(fileArg);
 
                     if (!Directory.Exists(curDir + "\\luaprotocol")) Directory.CreateDirectory(curDir + "\\luaprotocol");
-                    processInfo.Arguments = "--lua_out=" + curDir + "\\luaprotocol --plugin=protoc-gen-lua=\"" + curDir + "\\plugin\\protoc-gen-lua.bat\" " + fileArg;
+                    processInfo.Arguments = "--lua_out=" + Path.Combine(curDir, "luaprotocol") + " --plugin=protoc-gen-lua=\"" + Path.Combine(curDir, "plugin", "protoc-gen-lua.bat") + "\" " + fileArg;
                 }
                 else
                 {
@@ -110,7 +110,7 @@ namespace ProtocolUpdate
                     }
                     else
                     {
-                        string curDir1 = curDir + "\\..\\..\\share\\protocol";
+                        string curDir1 = Path.Combine(curDir, "..", "..", "share", "protocol");
                         processInfo.Arguments = "--proto_path=" + curDir + " --proto_path=" + curDir1 + " --cpp_out=" + curDir + " " + file;
                     }
                 }
