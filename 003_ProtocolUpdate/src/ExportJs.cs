@@ -30,6 +30,30 @@ public class ExportJs : ExportBase
     _exportData(param, null, null);
   }
 
+  public override void combine(ExportParam param)
+  {
+    if (param.m_fileList == null)    return;
+
+    List<string> protoList = new List<string>();
+    foreach (string line in param.m_fileList)
+    {
+      string[] args = line.Split(new char[] {' '}, StringSplitOptions.RemoveEmptyEntries);
+      for (int i = 1; i < args.Length; ++i)
+        protoList.Add(args[i]);
+    }
+    m_combineProto.combine(protoList, param);
+
+    List<string> jsList = new List<string>();
+    foreach (string package in m_combineProto.getAllPackage().Keys)
+    {
+      string filePure = Path.GetFileNameWithoutExtension(package);
+      param.m_fileName = filePure + ".js " + package;
+      _exportData(param, Exp.PROTO_TMP, null);
+      jsList.Add(Path.Combine(param.m_workDir, Exp.JS_SUB_DIR, filePure + ".js"));
+    }
+    _combine(param, jsList);
+  }
+
   public void _combine(ExportParam param, IEnumerable<string> filenames)
   {
     StreamWriter sw = genWriter(param, Exp.ALL_PROTO);
@@ -45,7 +69,6 @@ public class ExportJs : ExportBase
           writeStr(sw, "var $Reader = $protobuf.Reader, $Writer = $protobuf.Writer, $util = $protobuf.util;");
           writeStr(sw, "var $root = $protobuf.roots[\"default\"] || ($protobuf.roots[\"default\"] = {});");
           writeStr(sw, "");
-          continue;
         }
         writeFile(sw, filename);
       }
