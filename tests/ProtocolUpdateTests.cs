@@ -91,6 +91,12 @@ namespace Tests
             Assert.Contains("login.proto", File.ReadAllText(Path.Combine(dir, "luaprotocol", "login_pb.lua")));
             Assert.Contains("chat.proto", File.ReadAllText(Path.Combine(dir, "luaprotocol", "chat_pb.lua")));
             Assert.False(File.Exists(Path.Combine(dir, "chat.pb.h")));
+
+            Directory.Delete(Path.Combine(dir, "luaprotocol"), true);
+            Update(dir, "--lua --vs");
+
+            Assert.Contains("login.proto", File.ReadAllText(Path.Combine(dir, "luaprotocol", "login_pb.lua")));
+            Assert.Contains("chat.proto", File.ReadAllText(Path.Combine(dir, "luaprotocol", "chat_pb.lua")));
         }
     }
 }

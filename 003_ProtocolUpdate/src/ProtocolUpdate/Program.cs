@@ -100,7 +100,7 @@ namespace ProtocolUpdate
                     if (!bIsCplus) fileArg = Path.GetFileName(fileArg);
 
                     if (!Directory.Exists(curDir + "\\luaprotocol")) Directory.CreateDirectory(curDir + "\\luaprotocol");
-                    processInfo.Arguments = "--lua_out=" + Path.Combine(curDir, "luaprotocol") + " --plugin=protoc-gen-lua=\"" + Path.Combine(curDir, "plugin", "protoc-gen-lua.bat") + "\" " + fileArg;
+                    processInfo.Arguments = "--proto_path=" + curDir + " --lua_out=" + Path.Combine(curDir, "luaprotocol") + " --plugin=protoc-gen-lua=\"" + Path.Combine(curDir, "plugin", "protoc-gen-lua.bat") + "\" " + fileArg;
                 }
                 else
                 {
