@@ -8,17 +8,10 @@ namespace Tests
         static readonly string ToolDir = Path.Combine(Run.Root, "003_ProtocolUpdate");
         static readonly string JsPath = Path.Combine(Run.Root, "stubs") + ":" + Path.Combine(ToolDir, "node_modules", ".bin");
 
-        static string Setup()
-        {
-            string dir = Run.TempDir();
-            Run.CopyDir(Run.ProgramDir("003_ProtocolUpdate"), dir);
-            return dir;
-        }
-
         [Fact]
         public void ExportsTheListAndMergesItByPackage()
         {
-            string dir = Setup();
+            string dir = ProtocolUpdateTests.Setup();
             File.WriteAllText(Path.Combine(dir, "hello.proto"), "package game;\nimport \"common.proto\";\nmessage Hello { optional int32 id = 1; optional common.Pos at = 2; }\n");
             File.WriteAllText(Path.Combine(dir, "bye.proto"), "package game;\nmessage Bye { optional string why = 1; }\n");
             File.WriteAllText(Path.Combine(dir, "common.proto"), "package common;\nmessage Pos { optional int32 x = 1; }\n");
@@ -47,7 +40,7 @@ namespace Tests
         [Fact]
         public void WithoutAListNothingIsExported()
         {
-            string dir = Setup();
+            string dir = ProtocolUpdateTests.Setup();
             File.WriteAllText(Path.Combine(dir, "bye.proto"), "package game;\nmessage Bye { optional string why = 1; }\n");
 
             string output = Run.Mono(Path.Combine(dir, "ProtocolUpdate.exe"), "--js", dir, JsPath);

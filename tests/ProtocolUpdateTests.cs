@@ -6,7 +6,7 @@ namespace Tests
     public class ProtocolUpdateTests
     {
         /// <summary>A copy of the build output two folders below a share/protocol folder.</summary>
-        static string Setup()
+        internal static string Setup()
         {
             string dir = Path.Combine(Run.TempDir(), "client", "proto", "work");
             Run.CopyDir(Run.ProgramDir("003_ProtocolUpdate"), dir);
