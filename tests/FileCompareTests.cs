@@ -21,6 +21,7 @@ namespace Tests
             File.WriteAllText(from + "same.txt", "same");
             File.WriteAllText(to + "same.txt", "same");
             File.SetLastWriteTimeUtc(to + "same.txt", new System.DateTime(2001, 1, 1));
+            Directory.CreateDirectory(from + "sub");
 
             string output = Run.Mono(Exe, "\"" + from + "\" \"" + to + "\"", dir);
 
@@ -30,6 +31,7 @@ namespace Tests
             Assert.Equal("new", File.ReadAllText(to + "new.txt"));
             Assert.Equal("second", File.ReadAllText(to + "changed.txt"));
             Assert.Equal(2001, File.GetLastWriteTimeUtc(to + "same.txt").Year);
+            Assert.DoesNotContain("Exception", output);
         }
 
         [Fact]

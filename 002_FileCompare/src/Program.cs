@@ -15,8 +15,8 @@ namespace FileCompare
 
             var pathFrom = args[0];
             var pathTo = args[1];
-            // Lists top-level files and subfolders only.
-            var path = Directory.GetFileSystemEntries(pathFrom, "*.*");
+            // Lists top-level files only; subfolders are left out.
+            var path = Directory.GetFiles(pathFrom, "*.*");
 
 
             foreach (var one in path)
@@ -29,21 +29,21 @@ namespace FileCompare
                 {
                     // 文件存在比较文件内容是否相同，
                     string fileOne;
-                    using (var fs = new StreamReader(one, System.Text.Encoding.UTF8))
+                    using (var fs = new StreamReader(one, System.Text.Encoding.GetEncoding(28591), false))
                     {
                         fileOne = fs.ReadToEnd();
                         fs.Close();
                     }
 
                     string fileTwo;
-                    using (var fs = new StreamReader(to, System.Text.Encoding.UTF8))
+                    using (var fs = new StreamReader(to, System.Text.Encoding.GetEncoding(28591), false))
                     {
                         fileTwo = fs.ReadToEnd();
                         fs.Close();
                     }
 
-                    // Comparison is on UTF-8 decoded text, so files whose bytes differ only in
-                    // ways that decode to the same string count as the same and are not copied.
+                    // Latin-1 without byte order mark detection turns each byte into one char,
+                    // so the comparison is on the bytes themselves.
                     if (fileOne != fileTwo)
                     {
                         File.Copy(one, to, true);
