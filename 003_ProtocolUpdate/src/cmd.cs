@@ -16,6 +16,8 @@ public class CMD
         info.Arguments = info.WorkingDirectory;
         info.RedirectStandardError = true;
         m_p = Process.Start(info);
+        m_p.BeginOutputReadLine();
+        m_p.BeginErrorReadLine();
     }
 
     public bool execBat(string cmdLine)
@@ -40,5 +42,6 @@ public class CMD
     {
         m_p.StandardInput.WriteLine("exit");
         m_p.WaitForExit();
+        m_p.Close();
     }
 }
