@@ -106,23 +106,22 @@ public class ExportJs : ExportBase
     string commandStr = string.Format("pbjs -t static-module -w commonjs ./{0} > ./{1}/{2}", string.IsNullOrEmpty(protoDir) ? protoName : protoDir + "/" + protoName, string.IsNullOrEmpty(jsDir) ? Exp.JS_SUB_DIR : jsDir, fileName);
     m_genCMD.execBat(commandStr);
     //修改文件内容
-    changeContent(fileName, param);
-    param.m_res = true;
+    param.m_res = changeContent(fileName, dirname);
 
     //产生.d.ts
     string filePure = Path.GetFileNameWithoutExtension(fileName);
-    commandStr = string.Format("pbts -t -o {0} {1}", Exp.JS_SUB_DIR + "/" + filePure + ".d.ts", Exp.JS_SUB_DIR + "/" + fileName);
+    commandStr = string.Format("pbts -t -o {0} {1}", (string.IsNullOrEmpty(jsDir) ? Exp.JS_SUB_DIR : jsDir) + "/" + filePure + ".d.ts", (string.IsNullOrEmpty(jsDir) ? Exp.JS_SUB_DIR : jsDir) + "/" + fileName);
     m_genCMD.execBat(commandStr);
   }
 
-  private void changeContent(string filename, ExportParam param)
+  private bool changeContent(string filename, string dirname)
   {
     try
     {
-      string path = Path.Combine(param.m_workDir, Exp.JS_SUB_DIR, filename);
+      string path = Path.Combine(dirname, filename);
       string[] lines  = File.ReadAllLines(path, Encoding.UTF8);
 
-      StreamWriter writer = genWriter(param, filename);
+      StreamWriter writer = new StreamWriter(path, false, Encoding.UTF8);
       for (int i = 0; i < lines.Length; ++i)
       {
         if (i == 3)
@@ -135,11 +134,14 @@ public class ExportJs : ExportBase
         }
       }
       writer.Close();
+      //pbjs失败时重定向只留下空文件
+      return lines.Length > 0;
     }
     catch (Exception e)
     {
         Console.WriteLine(e.ToString());
     }
+    return false;
   }
 
   public override List<string> getExportList(ExportParam param)
