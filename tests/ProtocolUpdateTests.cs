@@ -5,10 +5,10 @@ namespace Tests
 {
     public class ProtocolUpdateTests
     {
-        /// <summary>A copy of the build output two folders below a share/protocol folder.</summary>
+        /// <summary>A copy of the build output, in a folder whose name has a space, two folders below a share/protocol folder.</summary>
         internal static string Setup()
         {
-            string dir = Path.Combine(Run.TempDir(), "client", "proto", "work");
+            string dir = Path.Combine(Run.TempDir(), "client", "proto", "my work");
             Run.CopyDir(Run.ProgramDir("003_ProtocolUpdate"), dir);
             return dir;
         }
@@ -72,6 +72,7 @@ namespace Tests
             WriteProto(Path.Combine(share, "common.proto"), "common", "message Pos { optional int32 x = 1; }");
             WriteProto(Path.Combine(dir, "move.proto"), "move", "import \"common.proto\";\nmessage Move { optional common.Pos to = 1; }");
 
+            Assert.Contains("\"common.Pos\" is not defined", Update(dir, ""));
             Update(dir, "--import");
 
             Assert.Contains("class Move", File.ReadAllText(Path.Combine(dir, "move.pb.h")));

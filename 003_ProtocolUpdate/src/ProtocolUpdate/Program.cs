@@ -100,18 +100,18 @@ namespace ProtocolUpdate
                     if (!bIsCplus) fileArg = Path.GetFileName(fileArg);
 
                     if (!Directory.Exists(curDir + "\\luaprotocol")) Directory.CreateDirectory(curDir + "\\luaprotocol");
-                    processInfo.Arguments = "--proto_path=" + curDir + " --lua_out=" + Path.Combine(curDir, "luaprotocol") + " --plugin=protoc-gen-lua=\"" + Path.Combine(curDir, "plugin", "protoc-gen-lua.bat") + "\" " + fileArg;
+                    processInfo.Arguments = "--proto_path=\"" + curDir + "\" --lua_out=\"" + Path.Combine(curDir, "luaprotocol") + "\" --plugin=protoc-gen-lua=\"" + Path.Combine(curDir, "plugin", "protoc-gen-lua.bat") + "\" \"" + fileArg + "\"";
                 }
                 else
                 {
                     if (!bIsImport)
                     {
-                        processInfo.Arguments = "--proto_path=" + curDir + " --cpp_out=" + curDir + " " + file;
+                        processInfo.Arguments = "--proto_path=\"" + curDir + "\" --cpp_out=\"" + curDir + "\" \"" + file + "\"";
                     }
                     else
                     {
                         string curDir1 = Path.Combine(curDir, "..", "..", "share", "protocol");
-                        processInfo.Arguments = "--proto_path=" + curDir + " --proto_path=" + curDir1 + " --cpp_out=" + curDir + " " + file;
+                        processInfo.Arguments = "--proto_path=\"" + curDir + "\" --proto_path=\"" + curDir1 + "\" --cpp_out=\"" + curDir + "\" \"" + file + "\"";
                     }
                 }
                 Console.WriteLine("ProtocolUpdate: " + strKey);
@@ -119,6 +119,8 @@ namespace ProtocolUpdate
                 processInfo.UseShellExecute = false; ;
                 Process process = Process.Start(processInfo);
                 process.WaitForExit();
+                //protoc失败,不记录校验码,下次再导出
+                if (process.ExitCode != 0) checkcode.Remove(strKey);
             }
             if (bIsLua == false)
             {
