@@ -69,12 +69,12 @@ namespace Tests
         static string[][] ItemSheet()
         {
             return new[] {
-                new[] { "ID", "Name", "Rate", "Weight", "Open", "Items", "Tags", "Scales" },
-                new[] { "编号", "名字", "比率", "重量", "开启", "物品", "标签", "缩放" },
-                new[] { "INT", "STRING", "FLOAT", "DOUBLE", "BOOL", "VECTOR<INT>", "vector<string>", "VECTOR<FLOAT>" },
+                new[] { "ID", "Name", "Rate", "Weight", "Open", "Items", "Tags", "Scales", "Ratios" },
+                new[] { "编号", "名字", "比率", "重量", "开启", "物品", "标签", "缩放", "比例" },
+                new[] { "INT", "STRING", "FLOAT", "DOUBLE", "BOOL", "VECTOR<INT>", "vector<string>", "VECTOR<FLOAT>", "VECTOR<DOUBLE>" },
                 new[] { "p" },
-                new[] { "1", "Sword", "1.5", "2.25", "true", "1,2", "a,b", "0.5" },
-                new[] { "2", "Shield", "0", "3", "false", null, null, null },
+                new[] { "1", "Sword", "1.5", "2.25", "true", "1,2", "a,b", "0.5", "1.5,2" },
+                new[] { "2", "Shield \"S\"\n\\", "0", "3", "false", null, null, null, null },
             };
         }
 
@@ -83,32 +83,38 @@ namespace Tests
         {
             string[] dirs = Setup();
             WriteSheet(Path.Combine(dirs[0], "Item.xls"), ItemSheet());
+            WriteSheet(Path.Combine(dirs[0], "Short.xls"), new[] { "ID" }, new[] { "编号" });
 
             string output = Auto(dirs[0], dirs[1]);
 
             Assert.Contains("Complete Parse Excel:", output);
+            Assert.DoesNotContain("Short.xls", File.ReadAllText(Path.Combine(dirs[0], "CFG.check")));
             XElement first = XDocument.Load(Path.Combine(dirs[1], "Xml", "Item.xml")).Root.Elements("Data").First();
             Assert.Equal("Sword", first.Attribute("Name").Value);
             Assert.Equal("1.5", first.Attribute("Rate").Value);
             Assert.Equal("1,2", first.Attribute("Items").Value);
             string ts = Read(dirs[1], "ts/Item.ts");
             Assert.Contains("export default class Item {", ts);
-            Assert.Contains("{\"1\":{\"ID\":1,\"Name\":\"Sword\",\"Rate\":1.5,\"Weight\":2.25,\"Open\":true,\"Items\":[1,2],\"Tags\":[\"a\",\"b\"],\"Scales\":[0.5]}", ts);
-            Assert.Contains(",\"2\":{\"ID\":2,\"Name\":\"Shield\",\"Rate\":0.0,\"Weight\":3.0,\"Open\":false,\"Items\":[],\"Tags\":[],\"Scales\":[]}", ts);
+            Assert.Contains("{\"1\":{\"ID\":1,\"Name\":\"Sword\",\"Rate\":1.5,\"Weight\":2.25,\"Open\":true,\"Items\":[1,2],\"Tags\":[\"a\",\"b\"],\"Scales\":[0.5],\"Ratios\":[1.5,2.0]}", ts);
+            Assert.Contains(",\"2\":{\"ID\":2,\"Name\":\"Shield \\\"S\\\"\\n\\\\\",\"Rate\":0.0,\"Weight\":3.0,\"Open\":false,\"Items\":[],\"Tags\":[],\"Scales\":[],\"Ratios\":[]}", ts);
             Assert.Contains("// ID:编号, Name:名字", ts);
             string lua = Read(dirs[1], "Lua/Item.lua");
-            Assert.Contains("self.datas[1] = {ID = 1, Name = \"Sword\", Rate = 1.5, Weight = 2.25, Open = true, Items = {1,2}, Tags = {\"a\",\"b\"}, Scales = {0.5}}", lua);
-            Assert.Contains("self.datas[2] = {ID = 2, Name = \"Shield\", Rate = 0, Weight = 3, Open = false, Items = {}, Tags = {}, Scales = {}}", lua);
+            Assert.Contains("self.datas[1] = {ID = 1, Name = \"Sword\", Rate = 1.5, Weight = 2.25, Open = true, Items = {1,2}, Tags = {\"a\",\"b\"}, Scales = {0.5}, Ratios = {1.5,2}}", lua);
+            Assert.Contains("self.datas[2] = {ID = 2, Name = \"Shield \\\"S\\\"\\n\\\\\", Rate = 0, Weight = 3, Open = false, Items = {}, Tags = {}, Scales = {}, Ratios = {}}", lua);
             Assert.EndsWith("Item:init()\n", lua);
             string clientHead = ReadCode(dirs[1], "Code/Client/Item.h");
             Assert.Contains("struct ItemData\n{\n\t//编号\n\tint mID;\n\t//名字\n\tstd::string mName;", clientHead);
             Assert.Contains("\tstd::vector<std::string> mTags;", clientHead);
+            Assert.Contains("\tdouble mWeight;", clientHead);
             Assert.Contains("\tconst ItemData* GetData(int ID);", clientHead);
             Assert.Contains("\tstd::map<int, ItemData> mMapData;", clientHead);
             string clientCpp = ReadCode(dirs[1], "Code/Client/Item.cpp");
             Assert.Contains("const ItemData* Item::GetData(int ID)\n{\n\tauto it = mMapData.find(ID);", clientCpp);
             Assert.Contains("\tdata.mRate = element->FloatAttribute(\"Rate\");", clientCpp);
             Assert.Contains("\tLuaCfgHelper::readVectorInt(L, \"Items\", data.mItems);", clientCpp);
+            Assert.Contains("\tdata.mWeight = element->DoubleAttribute(\"Weight\");", clientCpp);
+            Assert.Contains("\t\tboost::split(vecItems, Items ? Items : \"\", boost::is_any_of(\",\"));", clientCpp);
+            Assert.Contains("\t\t\tif (tinyxml2::XMLUtil::ToDouble(vecRatios[i].c_str(), &temp))", clientCpp);
             string serverHead = ReadCode(dirs[1], "Code/Server/Item.h");
             Assert.Contains("\tconst ItemData* GetData(int ID);", serverHead);
             Assert.Contains("\tboost::unordered_map<int, ItemData> mMapData;", serverHead);
@@ -116,6 +122,8 @@ namespace Tests
             string serverCpp = ReadCode(dirs[1], "Code/Server/Item.cpp");
             Assert.Contains("void Item::Load(const std::string& path)", serverCpp);
             Assert.Contains("\tdata.mOpen = element->BoolAttribute(\"Open\");", serverCpp);
+            Assert.Contains("\tdata.mWeight = element->DoubleAttribute(\"Weight\");", serverCpp);
+            Assert.Contains("\t\tboost::split(vecRatios, Ratios ? Ratios : \"\", boost::is_any_of(\",\"));", serverCpp);
         }
 
         [Fact]
@@ -149,6 +157,8 @@ namespace Tests
                 new[] { "INT", null, "INT", "INT" },
                 new string[0],
                 new[] { "1", "x", "5", "7" });
+            WriteSheet(Path.Combine(dirs[0], "Text.xls"),
+                new[] { "ID", "KEY_VALUE", "Title" }, new[] { "编号", null, "标题" }, new[] { "INT", null, "STRING" }, new string[0], new[] { "1", "x", "a" });
 
             Auto(dirs[0], dirs[1]);
 
@@ -161,6 +171,7 @@ namespace Tests
             Assert.Contains("\tdata.mKV.insert(std::make_pair( \"Def\",element->IntAttribute(\"Def\")));", serverCpp);
             Assert.DoesNotContain("\"ID\",element", serverCpp);
             Assert.DoesNotContain("mKV", ReadCode(dirs[1], "Code/Client/Attr.h"));
+            Assert.Contains("\t\treturn it->second;\n\t}\n\treturn std::string();", ReadCode(dirs[1], "Code/Server/Text.cpp"));
         }
 
         [Fact]
@@ -194,6 +205,7 @@ namespace Tests
             Directory.CreateDirectory(work);
             WriteSheet(Path.Combine(dir, "Short.xls"), new[] { "ID" }, new[] { "编号" });
             WriteSheet(Path.Combine(dir, "Item.xls"), ItemSheet());
+            WriteSheet(Path.Combine(dir, "Note.xls"), new[] { "ID", "Text" }, new[] { "编号", "说明" }, new[] { "INT" }, new string[0], new[] { "1", "hello" });
             string old = Directory.GetCurrentDirectory();
             Directory.SetCurrentDirectory(work);
             try
@@ -222,6 +234,11 @@ namespace Tests
                     Assert.True(File.Exists(Path.Combine(work, "Code", "Client", "Item.cpp")));
                     Assert.True(File.Exists(Path.Combine(work, "Code", "Server", "Item.h")));
                     Assert.True(File.Exists(Path.Combine(work, "Lua", "Item.lua")));
+
+                    // Another sheet picked later, whose type cell is left empty.
+                    load.Invoke(data, new object[] { Path.Combine(dir, "Note.xls") });
+                    buildXml.PerformClick();
+                    Assert.Equal("hello", XDocument.Load(Path.Combine(work, "Xml", "Note.xml")).Root.Element("Data").Attribute("Text").Value);
                 }
             }
             finally

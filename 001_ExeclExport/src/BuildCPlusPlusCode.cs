@@ -79,8 +79,9 @@ namespace ExeclExport
 
 		private void PushClass(String name)
 		{
-			mQueueClass.Push(name);
-			mClassName = name;
+			// A struct opened inside a class is qualified by it, as its .cpp definitions need.
+			mQueueClass.Push(mQueueClass.Count > 0 ? mQueueClass.Peek() + "::" + name : name);
+			mClassName = mQueueClass.Peek();
 		}
 
 		private void PopClass()

@@ -206,14 +206,12 @@ namespace ExeclExport
 			mBuildCode.WriteFunction("lua_getglobal(L, \"" + mData.TableName + "\");");
 			mBuildCode.WriteFunction("CCASSERT(lua_istable(L, -1) == 1, \"is not table\");");
 			mBuildCode.WriteFunction("lua_pushstring(L, \"datas\");");
-			// Stack is now global table at 1, "datas" at 2, which is why lua_next below uses the
-			// absolute index 2.
+			// The global table and "datas" are now the top two values on the stack.
 			mBuildCode.WriteFunction("lua_gettable(L, -2);");
 			mBuildCode.WriteFunction("CCASSERT(lua_istable(L, -1) == 1, \"is not table\");");
 			mBuildCode.WriteFunction("lua_pushnil(L);");
-			// The table global must be the only thing on the Lua stack when this runs; otherwise
-			// index 2 is not "datas".
-			mBuildCode.WriteFunction("while(lua_next(L, 2))");
+			// "datas" sits just below the nil key, whatever the caller left under it.
+			mBuildCode.WriteFunction("while(lua_next(L, -2))");
 			mBuildCode.WriteFunction("{");
 			mBuildCode.WriteFunction("\tCCASSERT(lua_istable(L, -1) == 1, \"is not table\");");
 
@@ -227,8 +225,8 @@ namespace ExeclExport
 			// Pops only the value, so the key stays on the stack for the next lua_next call.
 			mBuildCode.WriteFunction("\tlua_pop(L, 1);");
 			mBuildCode.WriteFunction("}");
-			// Clears the whole Lua stack, including anything the caller had pushed.
-			mBuildCode.WriteFunction("lua_settop(L, 0);");
+			// Pops "datas" and the table global, leaving what the caller had pushed.
+			mBuildCode.WriteFunction("lua_pop(L, 2);");
 			
 			String parentCode = "CCLOG(\"" + mData.TableName + " Loaded. Load Data:%u\", mMapData.size());";
 			mBuildCode.WriteFunction(parentCode);
@@ -306,16 +304,16 @@ namespace ExeclExport
 			{
 				if (column.DataType == typeof(List<int>) || 
 					column.DataType == typeof(List<String>) || 
-					column.DataType == typeof(List<float>))
+					column.DataType == typeof(List<float>) || 
+					column.DataType == typeof(List<double>))
 				{
 					mBuildCode.WriteFunction("\t{");
 					mBuildCode.WriteFunction("\t\tconst char* " + column.ColumnName + " = element->Attribute(\"" + column.ColumnName + "\");");
 					mBuildCode.WriteFunction("\t\tstd::vector<std::string> vec" + column.ColumnName + ";");
-					// A missing attribute gives a null pointer to boost::split. An empty one gives
-					// a single empty piece, which the int and float loops then skip because it
-					// does not parse.
+					// A missing attribute is split as an empty one, which gives a single empty
+					// piece that the int and float loops then skip because it does not parse.
 					mBuildCode.WriteFunction("\t\tboost::split(vec" + column.ColumnName + ", " 
-					                         + column.ColumnName + ", boost::is_any_of(\",\"));");
+					                         + column.ColumnName + " ? " + column.ColumnName + " : \"\", boost::is_any_of(\",\"));");
 
 					if (column.DataType == typeof(List<int>))
 					{
@@ -329,12 +327,13 @@ namespace ExeclExport
 						mBuildCode.WriteFunction("\t\t\t\tdata.m" + column.ColumnName + ".push_back(temp);");
 						mBuildCode.WriteFunction("\t\t\t}");
 						mBuildCode.WriteFunction("\t\t}");
-					} else if (column.DataType == typeof(List<float>))
+					} else if (column.DataType == typeof(List<float>) || column.DataType == typeof(List<double>))
 					{
-						mBuildCode.WriteFunction("\t\tfloat temp;");
+						bool isFloat = column.DataType == typeof(List<float>);
+						mBuildCode.WriteFunction(isFloat ? "\t\tfloat temp;" : "\t\tdouble temp;");
 						mBuildCode.WriteFunction("\t\tfor (unsigned int i = 0; i < vec" + column.ColumnName + ".size(); i++)");
 						mBuildCode.WriteFunction("\t\t{");
-						mBuildCode.WriteFunction("\t\t\tif (tinyxml2::XMLUtil::ToFloat(vec" + column.ColumnName + "[i].c_str(), &temp))");
+						mBuildCode.WriteFunction("\t\t\tif (tinyxml2::XMLUtil::" + (isFloat ? "ToFloat" : "ToDouble") + "(vec" + column.ColumnName + "[i].c_str(), &temp))");
 						mBuildCode.WriteFunction("\t\t\t{");
 						mBuildCode.WriteFunction("\t\t\t\tdata.m" + column.ColumnName + ".push_back(temp);");
 						mBuildCode.WriteFunction("\t\t\t}");
@@ -350,8 +349,6 @@ namespace ExeclExport
 				}
 				else
 				{
-					// An unmatched column type produces "element->(...)", so the generated C++
-					// then fails to compile.
 					String loadCode = "\tdata.m" + column.ColumnName + " = element->";
 					if (column.DataType == typeof(int))
 					{
@@ -364,6 +361,10 @@ namespace ExeclExport
 					else if (column.DataType == typeof(float))
 					{
 						loadCode += "FloatAttribute";
+					}
+					else if (column.DataType == typeof(double))
+					{
+						loadCode += "DoubleAttribute";
 					}
 					else if (column.DataType == typeof(Boolean))
 					{

@@ -245,12 +245,13 @@ namespace ExeclExport
             {
                 // List columns are stored as one comma-separated attribute and split here. For
                 // "1,2,x" with List<int>, ToInt fails on "x", so the vector holds 1 and 2.
-                if (column.DataType == typeof(List<int>) || column.DataType == typeof(List<string>) || column.DataType == typeof(List<float>))
+                if (column.DataType == typeof(List<int>) || column.DataType == typeof(List<string>) || column.DataType == typeof(List<float>) || column.DataType == typeof(List<double>))
                 {
                     mBuildCode.WriteFunction("\t{");
                     mBuildCode.WriteFunction("\t\tconst char* " + column.ColumnName + " = element->Attribute(\"" + column.ColumnName + "\");");
                     mBuildCode.WriteFunction("\t\tstd::vector<std::string> vec" + column.ColumnName + ";");
-                    mBuildCode.WriteFunction("\t\tboost::split(vec" + column.ColumnName + ", " + column.ColumnName + ", boost::is_any_of(\",\"));");
+                    // A missing attribute is split as an empty one.
+                    mBuildCode.WriteFunction("\t\tboost::split(vec" + column.ColumnName + ", " + column.ColumnName + " ? " + column.ColumnName + " : \"\", boost::is_any_of(\",\"));");
                     if (column.DataType == typeof(List<int>))
                     {
 
@@ -263,12 +264,13 @@ namespace ExeclExport
                         mBuildCode.WriteFunction("\t\t\t}");
                         mBuildCode.WriteFunction("\t\t}");
                     }
-                    else if (column.DataType == typeof(List<float>))
+                    else if (column.DataType == typeof(List<float>) || column.DataType == typeof(List<double>))
                     {
-                        mBuildCode.WriteFunction("\t\tfloat temp;");
+                        bool isFloat = column.DataType == typeof(List<float>);
+                        mBuildCode.WriteFunction(isFloat ? "\t\tfloat temp;" : "\t\tdouble temp;");
                         mBuildCode.WriteFunction("\t\tfor (unsigned int i = 0; i < vec" + column.ColumnName + ".size(); i++)");
                         mBuildCode.WriteFunction("\t\t{");
-                        mBuildCode.WriteFunction("\t\t\tif (tinyxml2::XMLUtil::ToFloat(vec" + column.ColumnName + "[i].c_str(), &temp))");
+                        mBuildCode.WriteFunction("\t\t\tif (tinyxml2::XMLUtil::" + (isFloat ? "ToFloat" : "ToDouble") + "(vec" + column.ColumnName + "[i].c_str(), &temp))");
                         mBuildCode.WriteFunction("\t\t\t{");
                         mBuildCode.WriteFunction("\t\t\t\tdata.m" + column.ColumnName + ".push_back(temp);");
                         mBuildCode.WriteFunction("\t\t\t}");
@@ -287,9 +289,8 @@ namespace ExeclExport
                 }
                 else
                 {
-                    // Scalar columns read the attribute of the same name. A type not matched
-                    // below, such as double, gets no accessor suffix, so the emitted call depends
-                    // on the row-struct field type alone.
+                    // Scalar columns read the attribute of the same name with the accessor of
+                    // their type.
                     string funcData = "\tdata.m" + column.ColumnName + " = element->";
                     string funcKV = "\tdata.mKV.insert(std::make_pair( \"" + column.ColumnName + "\",element->";
                     if (column.DataType == typeof(int))
@@ -306,6 +307,11 @@ namespace ExeclExport
                     {
                         funcData += "FloatAttribute";
                         funcKV += "FloatAttribute";
+                    }
+                    else if(column.DataType == typeof(double))
+                    {
+                        funcData += "DoubleAttribute";
+                        funcKV += "DoubleAttribute";
                     }
                     else if(column.DataType == typeof(bool))
                     {
@@ -368,8 +374,8 @@ namespace ExeclExport
                 mBuildCode.WriteFunction("{");
                 mBuildCode.WriteFunction("\treturn it->second;");
                 mBuildCode.WriteFunction("}");
-                // getKV returns 0 for a missing key, which matches numeric kvtype only.
-                mBuildCode.WriteFunction("return 0;");
+                // A missing key gives the value type's default: 0, or an empty string.
+                mBuildCode.WriteFunction("return " + kvtype + "();");
                 mBuildCode.WriteEndFunction();
             }
             mBuildCode.WriteEndStruct();

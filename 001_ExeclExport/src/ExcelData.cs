@@ -30,8 +30,8 @@ namespace ExeclExport
         string m_jsonPath = "";
 
         /// <summary>
-        /// Appended after the data object. WriteDataJsonTS closes the class brace after it;
-        /// WriteDataJson appends it as is.
+        /// Appended after the data object, inside the class; both writers close the class brace
+        /// after it, and WriteDataJson drops the TypeScript types.
         /// </summary>
         const string CODE_TEMPLATE = @"
     static getData(key: any): any {
@@ -122,7 +122,8 @@ namespace ExeclExport
             string filepath = m_jsonPath + mData.TableName + ".js";
 
             StringWriter strWriter = new StringWriter();
-            strWriter.WriteLine("var {0} = ", mData.TableName + "_Data");
+            strWriter.WriteLine("var {0} = class {1}", mData.TableName + "_Data", "{");
+            strWriter.WriteLine("  static data =");
             Newtonsoft.Json.JsonWriter writer = new Newtonsoft.Json.JsonTextWriter(strWriter);
             writer.WriteStartObject();
 
@@ -144,7 +145,9 @@ namespace ExeclExport
                     catch (Exception e)
                     {
                         // Only the first conversion error is shown, to avoid one dialog per bad
-                        // cell. The failed cell has its property name written with no value.
+                        // cell. A failed cell is null, or a list keeps the values before it.
+                        if (writer.WriteState == Newtonsoft.Json.WriteState.Array) writer.WriteEndArray();
+                        else writer.WriteNull();
                         if (!isCatch)
                         {
                             string strError = string.Format("{0}, 检测表{1}, 列{2}", e.ToString(), mData.TableName, mData.Columns[i].ColumnName);
@@ -185,13 +188,13 @@ namespace ExeclExport
                 string head = strWriter.GetStringBuilder().ToString();
                 File.AppendAllText(filepath, head, Encoding.UTF8);
                 File.AppendAllText(filepath, builder.ToString(), Encoding.UTF8);
-                string code = CODE_TEMPLATE;
+                string code = CODE_TEMPLATE.Replace(": any", "") + "\n}";
                 File.AppendAllText(filepath, code, Encoding.UTF8);
 
             }
             catch (System.Exception e)
             {
-                System.Console.WriteLine(e.ToString());
+                MessageBox.Show(e.ToString());
             }
         }
 
@@ -225,6 +228,8 @@ namespace ExeclExport
                     }
                     catch (Exception e)
                     {
+                        if (writer.WriteState == Newtonsoft.Json.WriteState.Array) writer.WriteEndArray();
+                        else writer.WriteNull();
                         if (!isCatch)
                         {
                             string strError = string.Format("{0}, 检测表{1}, 列{2}", e.ToString(), mData.TableName, mData.Columns[i].ColumnName);
@@ -270,7 +275,7 @@ namespace ExeclExport
             }
             catch (System.Exception e)
             {
-                System.Console.WriteLine(e.ToString());
+                MessageBox.Show(e.ToString());
             }
         }
 
@@ -422,6 +427,8 @@ namespace ExeclExport
             mIsList = false;
             mData.Clear();
             mColumnDefine.Clear();
+            mData.Columns.Clear();
+            mColumnDefine.Columns.Clear();
         }
 
         protected void ParseColumns(DataTable dataTable) //载入表头
@@ -448,7 +455,7 @@ namespace ExeclExport
                     break;
                 }
                 string type = dataTable.Rows[ColumnTypeIndex][col] as string;
-                type = type.ToUpper().Trim();
+                type = (type ?? "").ToUpper().Trim();
                 // A LIST<INT> type on column 0 means the key may repeat. The key itself stays int.
                 if(col==0 && type == "LIST<INT>")
                 {
@@ -556,6 +563,10 @@ namespace ExeclExport
             {
                 return "float";
             }
+            else if (type == typeof(double))
+            {
+                return "double";
+            }
             else if (type == typeof(string))
             {
                 return "std::string";
@@ -580,7 +591,7 @@ namespace ExeclExport
             {
                 return "std::vector<double>";
             }
-            // Unmapped types, including double, become "int" in generated C++.
+            // Unmapped types become "int" in generated C++.
             return "int";
         }
 
@@ -598,19 +609,21 @@ namespace ExeclExport
                 connBuilder["Extended Properties"] = "Excel 8.0;HDR=NO;IMEX=1"; //IMEX: 1 强制所有数据以文本形式读取，需要修改注册表 HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Jet\4.0\Engines\Excel TypeGuessRows 0
                 string strConn = connBuilder.ConnectionString;
 
-                System.Data.OleDb.OleDbConnection conn = new System.Data.OleDb.OleDbConnection(strConn);
-                conn.Open();
-                string strExcel = "select * from [sheet1$]";
-                System.Data.OleDb.OleDbDataAdapter myCommand = new System.Data.OleDb.OleDbDataAdapter(strExcel, strConn);
-                myCommand.Fill(dataSet, tableName);
+                using (System.Data.OleDb.OleDbConnection conn = new System.Data.OleDb.OleDbConnection(strConn))
+                {
+                    conn.Open();
+                    string strExcel = "select * from [sheet1$]";
+                    System.Data.OleDb.OleDbDataAdapter myCommand = new System.Data.OleDb.OleDbDataAdapter(strExcel, strConn);
+                    myCommand.Fill(dataSet, tableName);
+                }
             }
             catch (System.Exception e)
             {
                 MessageBox.Show(String.Format("读取{0}出错，{1}", fileName, e.Message));
             }
-            // If loading fails, the dialog is shown and Tables[0] then throws, because the set has
-            // no tables.
-            return dataSet.Tables[0];
+            // If loading fails, the dialog is shown and an empty table is returned, which Load
+            // ignores like a short sheet.
+            return dataSet.Tables.Count > 0 ? dataSet.Tables[0] : new DataTable();
         }
     }
 }

@@ -35,6 +35,9 @@ namespace ExeclExport
                                 ExcelData data = new ExcelData();
                                 System.Console.WriteLine("Start Parse Excel:" + fileName);
                                 data.Load(fileName);
+                                // A sheet that could not be read, or is too short, is not exported,
+                                // and is read again next time.
+                                if (data.IsEmpty()) { mFileHashCode.Remove(fileName); continue; }
                                 data.WriteDataXml();
                                 data.BuildCode();
                                 System.Console.WriteLine("Complete Parse Excel:" + fileName);
@@ -98,7 +101,7 @@ namespace ExeclExport
         {
             System.IO.StreamReader reader = new System.IO.StreamReader(fileName, System.Text.Encoding.UTF8);
            
-            string fileHash = reader.ReadToEnd().GetHashCode().ToString();
+            string fileHash = BitConverter.ToString(System.Security.Cryptography.MD5.Create().ComputeHash(reader.BaseStream));
             reader.Close();
             if (mFileHashCode.ContainsKey(fileName))
             {

@@ -4,7 +4,7 @@ using System.IO;
 
 namespace System.Data.OleDb
 {
-    public class OleDbConnection
+    public class OleDbConnection : IDisposable
     {
         private OleDbConnectionStringBuilder mBuilder = new OleDbConnectionStringBuilder();
 
@@ -19,6 +19,11 @@ namespace System.Data.OleDb
             {
                 throw new FileNotFoundException("找不到文件 " + mBuilder.DataSource, mBuilder.DataSource);
             }
+        }
+
+        // Open holds nothing open here, so there is nothing to release.
+        public void Dispose()
+        {
         }
     }
 }
