@@ -206,7 +206,7 @@ namespace ExeclExport
 			mBuildCode.WriteFunction("lua_getglobal(L, \"" + mData.TableName + "\");");
 			mBuildCode.WriteFunction("CCASSERT(lua_istable(L, -1) == 1, \"is not table\");");
 			mBuildCode.WriteFunction("lua_pushstring(L, \"datas\");");
-			// The global table and "datas" are now the top two values on the stack.
+			// After this the global table and "datas" are the top two values on the stack.
 			mBuildCode.WriteFunction("lua_gettable(L, -2);");
 			mBuildCode.WriteFunction("CCASSERT(lua_istable(L, -1) == 1, \"is not table\");");
 			mBuildCode.WriteFunction("lua_pushnil(L);");
