@@ -99,9 +99,9 @@ namespace ExeclExport
 
         private static bool checkHashCode(string fileName)
         {
-            System.IO.StreamReader reader = new System.IO.StreamReader(fileName, System.Text.Encoding.UTF8);
+            System.IO.FileStream reader = System.IO.File.OpenRead(fileName);
            
-            string fileHash = BitConverter.ToString(System.Security.Cryptography.MD5.Create().ComputeHash(reader.BaseStream));
+            string fileHash = BitConverter.ToString(System.Security.Cryptography.MD5.Create().ComputeHash(reader));
             reader.Close();
             if (mFileHashCode.ContainsKey(fileName))
             {
