@@ -31,7 +31,7 @@ namespace ExeclExport
 
 		private int mIndent = 0;
 
-		private Stack<String> mQueueClass;
+		private Stack<String> mClassStack;
 		private String mClassName;
 
 		public BuildCPlusPlusCode()
@@ -44,7 +44,7 @@ namespace ExeclExport
 				Encoding.GetEncoding("GB2312"));
 			mCppWrite = new StreamWriter(mCppStream, Encoding.GetEncoding("GB2312"));
 
-			mQueueClass = new Stack<string>();
+			mClassStack = new Stack<string>();
 			mClassName = String.Empty;
 		}
 
@@ -80,22 +80,22 @@ namespace ExeclExport
 		private void PushClass(String name)
 		{
 			// A struct opened inside a class is qualified by it, as its .cpp definitions need.
-			mQueueClass.Push(mQueueClass.Count > 0 ? mQueueClass.Peek() + "::" + name : name);
-			mClassName = mQueueClass.Peek();
+			mClassStack.Push(mClassStack.Count > 0 ? mClassStack.Peek() + "::" + name : name);
+			mClassName = mClassStack.Peek();
 		}
 
 		private void PopClass()
 		{
-			if (mQueueClass.Count > 0)
+			if (mClassStack.Count > 0)
 			{
-				mQueueClass.Pop();
+				mClassStack.Pop();
 			}
 
 			// After popping a nested struct, member definitions written to the .cpp go back to
 			// naming the enclosing class; with nothing open the prefix is empty.
-			if (mQueueClass.Count > 0)
+			if (mClassStack.Count > 0)
 			{
-				mClassName = mQueueClass.Peek();
+				mClassName = mClassStack.Peek();
 			}
 			else
 			{
@@ -312,9 +312,8 @@ namespace ExeclExport
 			mHeadWrite.Flush();
 			mCppWrite.Flush();
 
-			String fileBase = fileName;
 			{
-				FileStream headFile = new FileStream(fileBase + ".h", FileMode.Create);
+				FileStream headFile = new FileStream(fileName + ".h", FileMode.Create);
 				// GetBuffer returns the whole backing array, which can be longer than the data.
 				// Only Length bytes are written, so the unused tail never reaches the file.
 				headFile.Write(mHeadStream.GetBuffer(), 0, (int)mHeadStream.Length);
@@ -322,7 +321,7 @@ namespace ExeclExport
 				headFile.Close();
 			}
 			{
-				FileStream cppFile = new FileStream(fileBase + ".cpp", FileMode.Create);
+				FileStream cppFile = new FileStream(fileName + ".cpp", FileMode.Create);
 				cppFile.Write(mCppStream.GetBuffer(), 0, (int)mCppStream.Length);
 				cppFile.Flush();
 				cppFile.Close();

@@ -184,8 +184,8 @@ namespace ExeclExport
 			mBuildCode.WriteFunction("\telement = element->NextSiblingElement();");
 			mBuildCode.WriteFunction("}");
 
-			String parentCode = "CCLOG(\"" + mData.TableName + " Loaded. Load Data:%u\", mMapData.size());";
-			mBuildCode.WriteFunction(parentCode);
+			String logCode = "CCLOG(\"" + mData.TableName + " Loaded. Load Data:%u\", mMapData.size());";
+			mBuildCode.WriteFunction(logCode);
 			
 			mBuildCode.WriteEndFunction();
 		}
@@ -228,8 +228,8 @@ namespace ExeclExport
 			// Pops "datas" and the table global, leaving what the caller had pushed.
 			mBuildCode.WriteFunction("lua_pop(L, 2);");
 			
-			String parentCode = "CCLOG(\"" + mData.TableName + " Loaded. Load Data:%u\", mMapData.size());";
-			mBuildCode.WriteFunction(parentCode);
+			String logCode = "CCLOG(\"" + mData.TableName + " Loaded. Load Data:%u\", mMapData.size());";
+			mBuildCode.WriteFunction(logCode);
 			
 			mBuildCode.WriteEndFunction();
 		}

@@ -16,9 +16,9 @@ namespace ExeclExport
         private string mKeyType;
         private string mKeyName;
         private string mDataTypeName;
-        private bool mhasKV;
-        private bool misList;
-        public BuildServerCFGLoadCode(DataTable dataTable, BuildCode buildCode, bool hasKV, bool islist)
+        private bool mHasKV;
+        private bool mIsList;
+        public BuildServerCFGLoadCode(DataTable dataTable, BuildCode buildCode, bool hasKV, bool isList)
         {
             mData = dataTable;
             mBuildCode = buildCode;
@@ -27,8 +27,8 @@ namespace ExeclExport
             mKeyType = ExcelData.getCTypeString(mData.Columns[0].DataType);
             mKeyName = mData.Columns[0].ColumnName;
             mDataTypeName = mData.TableName + "Data";
-            mhasKV = hasKV;
-            misList = islist;
+            mHasKV = hasKV;
+            mIsList = isList;
         }
 
         public void BuildCode()
@@ -79,26 +79,26 @@ namespace ExeclExport
             BuildGetMapDataFuncCode();
             BuildReloadFuncCode();
             BuildLoadFuncCode();
-            BuildLoadFuncCode1();
+            BuildDefaultLoadFuncCode();
             BuildSingletonFuncCode();
 
             mBuildCode.WriteAccessType(AccessType.PrivateAccess);
-            string filedType = string.Empty;
+            string fieldType = string.Empty;
             // In list mode a key may repeat across rows, so each key maps to a vector of rows;
             // otherwise each key holds exactly one row.
-            if (misList)
+            if (mIsList)
             {
-                filedType = string.Format("boost::unordered_map<{0}, std::vector<{1}>>",
+                fieldType = string.Format("boost::unordered_map<{0}, std::vector<{1}>>",
                                                                     mKeyType,
                                                                     mDataTypeName);
             }
             else
             {
-               filedType = string.Format("boost::unordered_map<{0}, {1}>",
+               fieldType = string.Format("boost::unordered_map<{0}, {1}>",
                                                                     mKeyType,
                                                                     mDataTypeName);
             }
-            mBuildCode.WriteField(filedType, "mMapData", string.Empty,false);
+            mBuildCode.WriteField(fieldType, "mMapData", string.Empty,false);
 
             mBuildCode.WriteEndClass();
         }
@@ -106,7 +106,7 @@ namespace ExeclExport
         private void BuildGetDataFuncCode()
         {
             string param = string.Format("{0} {1}", mKeyType, mKeyName);
-            if (misList)
+            if (mIsList)
             {
                 // The return type follows the mode: a pointer to the row vector in list mode, to a
                 // single row otherwise. Both return NULL when the key is absent.
@@ -138,7 +138,7 @@ namespace ExeclExport
         private void BuildGetMapDataFuncCode()
         {
             string buildType = string.Empty;
-            if(misList)
+            if(mIsList)
             {
                 buildType = string.Format("boost::unordered_map<{0}, std::vector<{1}>>&",
                                                                     mKeyType, mDataTypeName);
@@ -205,7 +205,7 @@ namespace ExeclExport
             BuildLoadFieldCode();
 
             // In list mode, rows sharing a key are appended in file order to that key's vector.
-            if(misList)
+            if(mIsList)
             {
                 mBuildCode.WriteFunction("\tauto fit = mMapData.find(data.m" + mKeyName + ");");
                 mBuildCode.WriteFunction("\tif(fit != mMapData.end()){");
@@ -228,7 +228,7 @@ namespace ExeclExport
             mBuildCode.WriteEndFunction();
         }
 
-        private void BuildLoadFuncCode1()
+        private void BuildDefaultLoadFuncCode()
         {
             mBuildCode.WriteStartFunction("void", "Load", "", false, false);
             // The no-argument Load uses a path relative to the process working directory:
@@ -324,7 +324,7 @@ namespace ExeclExport
                     mBuildCode.WriteFunction(funcData);
                     // The key/value map skips column 0, the key, so only value columns are added
                     // by name.
-                    if (mhasKV && index > 0)
+                    if (mHasKV && index > 0)
                     {
                         mBuildCode.WriteFunction(funcKV);
                     }
@@ -358,14 +358,14 @@ namespace ExeclExport
             int index = 0;
             foreach (DataColumn column in mData.Columns)
             {
-                if (mhasKV && index == 1)
+                if (mHasKV && index == 1)
                 {
                     kvtype = ExcelData.getCTypeString(column.DataType);
                 }
                 mBuildCode.WriteField(ExcelData.getCTypeString(column.DataType), "m" + column.ColumnName, column.Caption, false);
                 ++index;
             }
-            if (mhasKV)
+            if (mHasKV)
             {
                 mBuildCode.WriteField("boost::unordered_map<std::string, " + kvtype + ">", "mKV", "key_value", false);
                 mBuildCode.WriteStartFunction(kvtype, "getKV", "const std::string& key", false, true);

@@ -131,8 +131,8 @@ namespace ExeclExport
             {
                 // Each row object is keyed by its first-column value, so rows with the same key
                 // overwrite each other when the object is loaded.
-                DataColumn firstRow = mData.Columns[0];
-                writer.WritePropertyName(item[firstRow.ColumnName].ToString());
+                DataColumn firstColumn = mData.Columns[0];
+                writer.WritePropertyName(item[firstColumn.ColumnName].ToString());
                 writer.WriteStartObject();
                 for (int i = 0; i < mData.Columns.Count; ++i)
                 {
@@ -215,8 +215,8 @@ namespace ExeclExport
 
             foreach (DataRow item in mData.Rows)
             {
-                DataColumn firstRow = mData.Columns[0];
-                writer.WritePropertyName(item[firstRow.ColumnName].ToString());
+                DataColumn firstColumn = mData.Columns[0];
+                writer.WritePropertyName(item[firstColumn.ColumnName].ToString());
                 writer.WriteStartObject();
                 for (int i = 0; i < mData.Columns.Count; ++i)
                 {
@@ -355,44 +355,43 @@ namespace ExeclExport
         }
         void writeArrayValue(Newtonsoft.Json.JsonWriter writer, int colIndex, string value, Type t)
         {
-            string fields = value;
             // Empty entries are removed, so "1,,2" gives [1,2] and an empty cell gives [].
             // List<bool> is never produced by GetColumnsType.
-            string[] names = fields.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] items = value.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             writer.WriteStartArray();
             if (t == typeof(List<int>))
             {
-                for (int i = 0; i < names.Length; ++i)
+                for (int i = 0; i < items.Length; ++i)
                 {
-                    writer.WriteValue(Convert.ToInt32(names[i]));
+                    writer.WriteValue(Convert.ToInt32(items[i]));
                 }
             }
             else if (t == typeof(List<float>))
             {
-                for (int i = 0; i < names.Length; ++i)
+                for (int i = 0; i < items.Length; ++i)
                 {
-                    writer.WriteValue((float)Convert.ToDouble(names[i]));
+                    writer.WriteValue((float)Convert.ToDouble(items[i]));
                 }
             }
             else if (t == typeof(List<double>))
             {
-                for (int i = 0; i < names.Length; ++i)
+                for (int i = 0; i < items.Length; ++i)
                 {
-                    writer.WriteValue(Convert.ToDouble(names[i]));
+                    writer.WriteValue(Convert.ToDouble(items[i]));
                 }
             }
             else if (t == typeof(List<bool>))
             {
-                for (int i = 0; i < names.Length; ++i)
+                for (int i = 0; i < items.Length; ++i)
                 {
-                    writer.WriteValue(Convert.ToBoolean(names[i]));
+                    writer.WriteValue(Convert.ToBoolean(items[i]));
                 }
             }
             else
             {
-                for (int i = 0; i < names.Length; ++i)
+                for (int i = 0; i < items.Length; ++i)
                 {
-                    writer.WriteValue(names[i]);
+                    writer.WriteValue(items[i]);
                 }
             }
             writer.WriteEndArray();
@@ -508,12 +507,12 @@ namespace ExeclExport
                 DataRow dataRow = mData.NewRow();
                 for (int i = 0; i < dataRow.ItemArray.Length; ++i)
                 {
-                    var desIdx = i;
+                    var srcIdx = i;
                     // This skip of one source index assumes KEY_VALUE sits at sheet column 1. Data
                     // for column i>0 is read from column i+1.
                     if (mIsKeyValue && i > 0)
-                        desIdx++;
-                    dataRow[i] = dataTable.Rows[row][desIdx];
+                        srcIdx++;
+                    dataRow[i] = dataTable.Rows[row][srcIdx];
                 }
                 mData.Rows.Add(dataRow);
             }
@@ -549,7 +548,7 @@ namespace ExeclExport
                     return typeof(List<double>);
                 default:
                     // Unknown type names fall back to string.
-                    return typeof(string); ;
+                    return typeof(string);
             }
         }
 

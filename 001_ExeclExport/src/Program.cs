@@ -99,10 +99,10 @@ namespace ExeclExport
 
         private static bool checkHashCode(string fileName)
         {
-            System.IO.FileStream reader = System.IO.File.OpenRead(fileName);
+            System.IO.FileStream stream = System.IO.File.OpenRead(fileName);
            
-            string fileHash = BitConverter.ToString(System.Security.Cryptography.MD5.Create().ComputeHash(reader));
-            reader.Close();
+            string fileHash = BitConverter.ToString(System.Security.Cryptography.MD5.Create().ComputeHash(stream));
+            stream.Close();
             if (mFileHashCode.ContainsKey(fileName))
             {
                 if (mFileHashCode[fileName].ToString() == fileHash)
