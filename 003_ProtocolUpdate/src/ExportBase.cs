@@ -105,10 +105,10 @@ public class ExportBase
     private void exit()
     {
         StreamWriter swCheck = new StreamWriter(m_checkFile, false, Encoding.UTF8);
-        IDictionaryEnumerator count = m_checkcode.GetEnumerator();
-        while (count.MoveNext())
+        IDictionaryEnumerator entry = m_checkcode.GetEnumerator();
+        while (entry.MoveNext())
         {
-            swCheck.WriteLine(count.Key.ToString() + ":" + count.Value.ToString());
+            swCheck.WriteLine(entry.Key.ToString() + ":" + entry.Value.ToString());
         }
         swCheck.Close();
     }

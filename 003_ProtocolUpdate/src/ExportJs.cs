@@ -276,16 +276,16 @@ public class ExportJs : ExportBase
     {
       if (strline[i] == '{')
       {
-        m_taskQue.Push('{');
+        m_braceStack.Push('{');
       }
       else if (strline[i] == '}')
       {
-        m_taskQue.Pop();
+        m_braceStack.Pop();
       }
     }
 
-    return m_taskQue.Count == 0;
+    return m_braceStack.Count == 0;
   }
 
-  private Stack<char> m_taskQue = new Stack<char>();
+  private Stack<char> m_braceStack = new Stack<char>();
 }

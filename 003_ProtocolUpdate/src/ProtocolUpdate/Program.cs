@@ -17,7 +17,7 @@ namespace ProtocolUpdate
         {
             bool bIsOutJS = false;
             bool bIsLua = false;
-            bool bIsCplus = false;
+            bool bIsVs = false;
             bool bIsImport = false;
             if (args.Length > 0)
             {
@@ -29,7 +29,7 @@ namespace ProtocolUpdate
                             bIsLua = true;
                             break;
                         case "--vs":
-                            bIsCplus = true;
+                            bIsVs = true;
                             break;
                         case "--import":
                             bIsImport = true;
@@ -97,7 +97,7 @@ namespace ProtocolUpdate
                 if (bIsLua)
                 {
                     string fileArg = file;
-                    if (!bIsCplus) fileArg = Path.GetFileName(fileArg);
+                    if (!bIsVs) fileArg = Path.GetFileName(fileArg);
 
                     if (!Directory.Exists(curDir + "\\luaprotocol")) Directory.CreateDirectory(curDir + "\\luaprotocol");
                     processInfo.Arguments = "--proto_path=\"" + curDir + "\" --lua_out=\"" + Path.Combine(curDir, "luaprotocol") + "\" --plugin=protoc-gen-lua=\"" + Path.Combine(curDir, "plugin", "protoc-gen-lua.bat") + "\" \"" + fileArg + "\"";
@@ -110,13 +110,13 @@ namespace ProtocolUpdate
                     }
                     else
                     {
-                        string curDir1 = Path.Combine(curDir, "..", "..", "share", "protocol");
-                        processInfo.Arguments = "--proto_path=\"" + curDir + "\" --proto_path=\"" + curDir1 + "\" --cpp_out=\"" + curDir + "\" \"" + file + "\"";
+                        string shareDir = Path.Combine(curDir, "..", "..", "share", "protocol");
+                        processInfo.Arguments = "--proto_path=\"" + curDir + "\" --proto_path=\"" + shareDir + "\" --cpp_out=\"" + curDir + "\" \"" + file + "\"";
                     }
                 }
                 Console.WriteLine("ProtocolUpdate: " + strKey);
                 processInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                processInfo.UseShellExecute = false; ;
+                processInfo.UseShellExecute = false;
                 Process process = Process.Start(processInfo);
                 process.WaitForExit();
                 //protoc失败,不记录校验码,下次再导出
@@ -125,10 +125,10 @@ namespace ProtocolUpdate
             if (bIsLua == false)
             {
               StreamWriter fileCheck = new StreamWriter(checkFile, false, Encoding.UTF8);
-              IDictionaryEnumerator count = checkcode.GetEnumerator();
-              while (count.MoveNext())
+              IDictionaryEnumerator entry = checkcode.GetEnumerator();
+              while (entry.MoveNext())
               {
-                  fileCheck.WriteLine(count.Key.ToString() + ":" + count.Value.ToString());
+                  fileCheck.WriteLine(entry.Key.ToString() + ":" + entry.Value.ToString());
               }
               fileCheck.Close();
             }
