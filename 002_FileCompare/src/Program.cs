@@ -16,10 +16,10 @@ namespace FileCompare
             var pathFrom = args[0];
             var pathTo = args[1];
             // Lists top-level files only; subfolders are left out.
-            var path = Directory.GetFiles(pathFrom, "*.*");
+            var files = Directory.GetFiles(pathFrom, "*.*");
 
 
-            foreach (var one in path)
+            foreach (var one in files)
             {
                 // Relative part is made by deleting every occurrence of pathFrom from the entry
                 // path, then appending it to pathTo as is; no separator is added, so pathTo needs
