@@ -16,8 +16,8 @@ public class ExportRoute
 		{
 			StringWriter strWriter = new StringWriter();
 			doc.Load(fileName);
-			XmlNode root= doc.SelectSingleNode("/root/RouteData");
-			if( root != null )
+			XmlNode route = doc.SelectSingleNode("/root/RouteData");
+			if( route != null )
 			{
 				strWriter.WriteLine("var RouteData = ");
 
@@ -27,19 +27,19 @@ public class ExportRoute
 				// Every following sibling of the first RouteData node becomes one entry, keyed by
 				// its ID attribute. A sibling without the expected attributes throws and aborts
 				// the whole export.
-				while(root != null)
+				while(route != null)
 				{
-					writer.WritePropertyName(root.Attributes["ID"].Value); 
+					writer.WritePropertyName(route.Attributes["ID"].Value); 
 
 					writer.WriteStartObject();
-					writeHead(writer, root);
-					writeData(writer, root);
+					writeHead(writer, route);
+					writeData(writer, route);
 					writer.WriteEndObject();
 					
 					// These blank lines go straight to the underlying text and only separate the
 					// entries for readability.
 					strWriter.Write("\n\n");
-					root = root.NextSibling;
+					route = route.NextSibling;
 				}
 
 				writer.WriteEndObject();
